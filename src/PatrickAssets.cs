@@ -10,7 +10,6 @@
 using KinematicCharacterController;
 using RoR2;
 using RoR2.Audio;
-using RoR2.Navigation;
 using R2API;
 using UnityEngine;
 using PatrickMod.Survivors.Patrick.Components;

@@ -7,10 +7,8 @@ using BepInEx.Configuration;
 using PatrickMod.Modules;
 using PatrickMod.Survivors.Patrick.SkillStates;
 using RoR2;
-using RoR2.UI;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.SceneManagement;
 
 namespace PatrickMod.Survivors.Patrick
 {

@@ -3,7 +3,6 @@
  * them, so both stay null after it runs.
  */
 using RoR2;
-using RoR2.Achievements;
 using UnityEngine;
 
 namespace PatrickMod.Survivors.Patrick

@@ -10,7 +10,6 @@
  * replace the model's rule set.
  */
 using RoR2;
-using RoR2.ExpansionManagement;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

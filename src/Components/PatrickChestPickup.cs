@@ -2,7 +2,6 @@
  * FindTarget always returns null, whatever owner and direction it is given.
  */
 using RoR2;
-using RoR2.UI;
 using UnityEngine;
 
 namespace PatrickMod.Survivors.Patrick.Components
