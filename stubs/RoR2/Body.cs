@@ -168,7 +168,7 @@ namespace RoR2
         private void Awake() { body = GetComponent<CharacterBody>(); if (!Motor) Motor = GetComponent<KinematicCharacterMotor>(); }
 
         /// <summary>Places the body on the world ground below it, if any.</summary>
-        internal void Settle()
+        public void Settle()
         {
             if (Physics.Raycast(transform.position + Vector3.up * 0.5f, Vector3.down, out var hit, 1000f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {

@@ -85,6 +85,7 @@ namespace RoR2
             var body = Add<CharacterBody>(root);
             body.baseMaxHealth = health; body.baseDamage = damage; body.baseArmor = armor; body.baseMoveSpeed = speed; body.baseJumpCount = jumps;
             body.levelMaxHealth = health * 0.3f; body.levelDamage = damage * 0.2f;
+            if (!survivor) body.baseRegen = 0f;
             body.baseNameToken = name.Replace("Body", "").ToUpperInvariant() + "_BODY_NAME";
             Add<TeamComponent>(root);
             Add<HealthComponent>(root);
@@ -164,9 +165,11 @@ namespace RoR2
                 followerPrefabAddress = address == null ? null : new AssetReferenceGameObject(address),
                 childName = child, localPos = new Vector3(0f, 0.1f, 0f), localAngles = new Vector3(0f, 90f, 0f), localScale = Vector3.one * 0.3f
             };
+            var items = new Dictionary<string, ItemDef>();
             ItemDisplayRuleSet.KeyAssetRuleGroup Group(string key, params ItemDisplayRule[] rules) => new ItemDisplayRuleSet.KeyAssetRuleGroup
             {
-                keyAsset = new ItemDef { name = key }, displayRuleGroup = new DisplayRuleGroup { rules = rules }
+                keyAsset = items.TryGetValue(key, out var item) ? item : items[key] = new ItemDef { name = key },
+                displayRuleGroup = new DisplayRuleGroup { rules = rules }
             };
 
             var mushroom = Display("DisplayMushroom", new Vector3(0.4f, 0.3f, 0.4f));

@@ -20,7 +20,7 @@ namespace UnityEngine
     /// (with "object": a node of name, position, rotation, scale, active, layer, components and
     /// children), Material (with "properties"), Texture2D, Sprite, Mesh, RuntimeAnimatorController.
     /// A component is { "type": full type name, field or property: value }; a string value names a
-    /// transform of the same prefab or another asset of the bundle, and [x, y, z] is a vector.
+    /// transform of the same prefab ("Name=transform" in a name-and-transform pair list) or another asset of the bundle, and [x, y, z] is a vector.
     /// </summary>
     public class AssetBundle : Object
     {
@@ -152,10 +152,11 @@ namespace UnityEngine
                     object item;
                     if (et.IsValueType && nameField != null && transformField != null && array[i].Type == JTokenType.String)
                     {
-                        // A name-and-transform pair from the name of a transform of this prefab.
+                        // A name-and-transform pair: "Name" or "Name=transform name" of this prefab.
+                        var parts = ((string)array[i]).Split('=');
                         item = Activator.CreateInstance(et);
-                        nameField.SetValue(item, (string)array[i]);
-                        transformField.SetValue(item, Convert(array[i], typeof(Transform), root));
+                        nameField.SetValue(item, parts[0]);
+                        transformField.SetValue(item, Convert(parts[parts.Length - 1], typeof(Transform), root));
                     }
                     else item = Convert(array[i], et, root);
                     result.SetValue(item, i);

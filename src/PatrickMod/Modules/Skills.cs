@@ -84,18 +84,12 @@ namespace PatrickMod.Modules
 
             skillDef.baseRechargeInterval = skillDefInfo.baseRechargeInterval;
             skillDef.baseMaxStock = skillDefInfo.baseMaxStock;
-            skillDef.rechargeStock = skillDefInfo.rechargeStock;
             skillDef.requiredStock = skillDefInfo.requiredStock;
             skillDef.stockToConsume = skillDefInfo.stockToConsume;
-
-            skillDef.resetCooldownTimerOnUse = skillDefInfo.resetCooldownTimerOnUse;
-            skillDef.fullRestockOnAssign = skillDefInfo.fullRestockOnAssign;
-            skillDef.dontAllowPastMaxStocks = skillDefInfo.dontAllowPastMaxStocks;
             skillDef.beginSkillCooldownOnSkillEnd = skillDefInfo.beginSkillCooldownOnSkillEnd;
             skillDef.mustKeyPress = skillDefInfo.mustKeyPress;
 
             skillDef.isCombatSkill = skillDefInfo.isCombatSkill;
-            skillDef.canceledFromSprinting = skillDefInfo.canceledFromSprinting;
             skillDef.cancelSprintingOnActivation = skillDefInfo.cancelSprintingOnActivation;
             skillDef.forceSprintDuringState = skillDefInfo.forceSprintDuringState;
 
@@ -122,18 +116,12 @@ namespace PatrickMod.Modules
 
         public float baseRechargeInterval;
         public int baseMaxStock = 1;
-        public int rechargeStock = 1;
         public int requiredStock = 1;
         public int stockToConsume = 1;
-
-        public bool resetCooldownTimerOnUse;
-        public bool fullRestockOnAssign = true;
-        public bool dontAllowPastMaxStocks;
         public bool beginSkillCooldownOnSkillEnd;
         public bool mustKeyPress;
 
         public bool isCombatSkill = true;
-        public bool canceledFromSprinting;
         public bool cancelSprintingOnActivation = true;
         public bool forceSprintDuringState;
 
