@@ -11,7 +11,7 @@ namespace PatrickHost
     public static class Program
     {
         private const string Help =
-            "commands: content | status | loadout <primary|secondary|utility|special|fruit|skin> <n>\n" +
+            "commands: content | status | token <TOKEN> | loadout <primary|secondary|utility|special|fruit|skin> <n>\n" +
             "  spawn <body> <x> <y> <z> [elite] [boss] [champion] [ally] [freezeimmune] | projectile <x> <y> <z>\n" +
             "  aim <x> <y> <z> | move <x> <z> | hold|release|press <primary|secondary|utility|special> | jump\n" +
             "  hurt <amount> | level <n> | kill | wait <seconds> | block <x> <y> <z> <sx> <sy> <sz> | teleport <x> <y> <z> | quit";
@@ -55,6 +55,7 @@ namespace PatrickHost
                 case "help": Console.WriteLine(Help); break;
                 case "content": foreach (var line in Host.Content()) Console.WriteLine(line); break;
                 case "status": foreach (var line in host.Status()) Console.WriteLine(line); break;
+                case "token": Console.WriteLine(w[1] + " = " + RoR2.Language.GetString(w[1])); break;
                 case "loadout": host.Loadout(w[1], int.Parse(w[2])); break;
                 case "spawn": host.Spawn(w[1], V(2), w.Skip(5).ToList()); break;
                 case "projectile": host.Projectile(V(1)); break;
