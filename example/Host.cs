@@ -185,6 +185,21 @@ namespace PatrickHost
             World.Print($"loadout: {row} -> {variants[index].skillDef.skillName}");
         }
 
+        /// <summary>What the character select screen does: the survivor's display prefab put in the scene.</summary>
+        public void Display()
+        {
+            var survivor = SurvivorCatalog.allSurvivorDefs.FirstOrDefault(s => s.cachedName == "PatrickBody");
+            if (!survivor || !survivor.displayPrefab) { World.Print("host: no display prefab"); return; }
+            var display = UnityEngine.Object.Instantiate(survivor.displayPrefab, new Vector3(0f, 0f, -30f), Quaternion.identity);
+            display.name = survivor.displayPrefab.name;
+            Step();
+            var animator = display.GetComponent<Animator>();
+            World.Print($"display: {display.name} animator {(animator && animator.runtimeAnimatorController ? animator.runtimeAnimatorController.name : "none")}"
+                + $" playing {(animator && animator.playing.TryGetValue("Base Layer", out var state) ? state : "nothing")}, PatrickDisplayIdle x{display.GetComponents<PatrickMod.Survivors.Patrick.PatrickDisplayIdle>().Length}"
+                + $", hurt boxes {display.GetComponentsInChildren<HurtBox>(true).Length}, hurt box groups {display.GetComponentsInChildren<HurtBoxGroup>(true).Length}"
+                + $", skins {display.GetComponentInChildren<ModelSkinController>(true)?.skins.Length ?? 0}");
+        }
+
         public void Hurt(float amount) { if (Player) Player.healthComponent.TakeDamage(new DamageInfo { damage = amount, position = Player.corePosition }); }
         public void Level(float level) { if (Player) { Player.level = level; World.Print($"level: {Player.name} -> {level}"); } }
         public void Kill() { if (Player) Player.healthComponent.TakeDamage(new DamageInfo { damage = Player.healthComponent.health * 1000f + 1e6f, position = Player.corePosition }); }
@@ -212,6 +227,8 @@ namespace PatrickHost
                         yield return $"  model: {string.Join(", ", meshes)}{(shield ? ", CartwheelShield " + (shield.activeSelf ? "on" : "off") : "")}{(animator ? $", idleVariant {animator.GetFloat("idleVariant")}" : "")}";
                 }
             }
+            foreach (var o in World.Objects.Where(o => o.activeInHierarchy && o.name.EndsWith("(Clone)") || o.GetComponent<ProjectileController>()))
+                yield return $"object {o.name} at {o.transform.position}{(o.transform.parent ? " on " + o.transform.parent.name : "")}";
         }
 
         /// <summary>What the plug-in registered with the game.</summary>

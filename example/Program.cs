@@ -14,7 +14,7 @@ namespace PatrickHost
             "commands: content | status | token <TOKEN> | loadout <primary|secondary|utility|special|fruit|skin> <n>\n" +
             "  spawn <body> <x> <y> <z> [elite] [boss] [champion] [ally] [freezeimmune] | projectile <x> <y> <z>\n" +
             "  aim <x> <y> <z> | move <x> <z> | hold|release|press <primary|secondary|utility|special> | jump\n" +
-            "  hurt <amount> | level <n> | kill | wait <seconds> | block <x> <y> <z> <sx> <sy> <sz> | teleport <x> <y> <z> | quit";
+            "  hurt <amount> | level <n> | kill | display | wait <seconds> | block <x> <y> <z> <sx> <sy> <sz> | teleport <x> <y> <z> | quit";
 
         public static int Main(string[] args)
         {
@@ -55,6 +55,7 @@ namespace PatrickHost
                 case "help": Console.WriteLine(Help); break;
                 case "content": foreach (var line in Host.Content()) Console.WriteLine(line); break;
                 case "status": foreach (var line in host.Status()) Console.WriteLine(line); break;
+                case "display": host.Display(); break;
                 case "token": Console.WriteLine(w[1] + " = " + RoR2.Language.GetString(w[1])); break;
                 case "loadout": host.Loadout(w[1], int.Parse(w[2])); break;
                 case "spawn": host.Spawn(w[1], V(2), w.Skip(5).ToList()); break;

@@ -231,19 +231,21 @@ namespace PatrickMod.Survivors.Patrick.Components
 
         public static void FireFruit(GameObject owner, CharacterBody body, Ray aimRay, Vector3 target, float damage, bool crit, GameObject homingTarget = null)
         {
-            if (!PatrickAssets.fruitProjectilePrefab || !body) return;
+            var freezy = PatrickFruitSelection.IsFreezy(body);
+            var prefab = freezy ? PatrickAssets.freezyFruitProjectilePrefab : PatrickAssets.fruitProjectilePrefab;
+            if (!prefab || !body) return;
 
             var muzzle = body.corePosition + Vector3.up * 2f;
             var g = -Physics.gravity.y;
             var vel = ComputeInterceptArc(muzzle, target, homingTarget, 3f, g);
             var info = new FireProjectileInfo
             {
-                projectilePrefab = PatrickAssets.fruitProjectilePrefab,
+                projectilePrefab = prefab,
                 target = homingTarget,
                 position = muzzle,
                 rotation = Util.QuaternionSafeLookRotation(vel),
                 owner = owner,
-                damage = damage,
+                damage = damage * PatrickConfig.fruitDamageBoost.Value * (freezy ? 0.5f : 1f),
                 force = 800f,
                 crit = crit,
                 speedOverride = vel.magnitude,
@@ -310,11 +312,11 @@ namespace PatrickMod.Survivors.Patrick.Components
         /// <summary>Fruit shown at Patrick's carry point, or above him when there is none.</summary>
         public static void ShowHeldFruit(CharacterBody body, ChildLocator locator)
         {
-            if (!body || !PatrickAssets.fruitVisualPrefab) return;
+            if (!body || !PatrickFruitSelection.Visual(body)) return;
             HideHeldFruit(body);
 
             var carryPoint = locator ? locator.FindChild("CarryPoint") : null;
-            var fruit = Object.Instantiate(PatrickAssets.fruitVisualPrefab, carryPoint ? carryPoint : body.transform);
+            var fruit = Object.Instantiate(PatrickFruitSelection.Visual(body), carryPoint ? carryPoint : body.transform);
             fruit.transform.localPosition = carryPoint ? Vector3.zero : new Vector3(0f, 3f, 0f);
             fruit.transform.localRotation = Quaternion.identity;
 
@@ -368,10 +370,10 @@ namespace PatrickMod.Survivors.Patrick.Components
         /// <summary>Client cosmetic: fruit at the fist in front of Patrick for the charge, on every machine.</summary>
         public static void ShowHandFruit(CharacterBody body)
         {
-            if (!body || !PatrickAssets.fruitVisualPrefab) return;
+            if (!body || !PatrickFruitSelection.Visual(body)) return;
             HideHeldFruit(body);
 
-            var fruit = Object.Instantiate(PatrickAssets.fruitVisualPrefab);
+            var fruit = Object.Instantiate(PatrickFruitSelection.Visual(body));
             var follower = fruit.AddComponent<HandFruitFollower>();
             follower.owner = body;
 

@@ -68,7 +68,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
                 }
             }
 
-            bool released = !base.IsKeyDownAuthority();
+            bool released = !base.IsKeyDownAuthority() || base.fixedAge >= PatrickConfig.carryMaxDuration.Value;
             if (base.fixedAge >= 0.25f && released)
             {
                 hasThrown = true;

@@ -87,7 +87,7 @@ namespace RoR2
         /// <summary>Damages each health component once whose hurt box lies within the radius.</summary>
         public Result Fire()
         {
-            World.Print($"blast: r={radius:0.##} at {position} base {baseDamage:0.##}");
+            World.Print($"blast: r={radius:0.##} at {position} base {baseDamage:0.##} team {teamIndex}");
             var victims = Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Collide)
                 .Select(c => c.GetComponent<HurtBox>()).Where(h => h && h.healthComponent)
                 .GroupBy(h => h.healthComponent).Select(g => g.First()).ToArray();
@@ -301,7 +301,7 @@ namespace RoR2
                 if (!gravitateAtFullHealth && body.healthComponent.health >= body.healthComponent.fullHealth) continue;
                 if (collider && collider.Distance(body.corePosition) > 0f) continue;
                 var to = (body.corePosition - rigidbody.position).normalized;
-                rigidbody.velocity = Vector3.ClampMagnitude(rigidbody.velocity + to * acceleration, maxSpeed);
+                rigidbody.velocity = Vector3.MoveTowards(rigidbody.velocity, to * maxSpeed, acceleration);
                 return;
             }
         }

@@ -70,6 +70,7 @@ namespace RoR2.Projectile
         /// <summary>Sweeps the path flown since the last step and reports the nearest hit to the impact behaviours.</summary>
         private void FixedUpdate()
         {
+            if (World.IsDestroying(gameObject)) return;
             var current = transform.position;
             var delta = current - previous;
             var start = previous;

@@ -41,6 +41,9 @@ namespace RoR2
         {
             if (assets != null) return;
             assets = new Dictionary<string, Object>();
+            foreach (var loose in new[] { LayerIndex.projectile, LayerIndex.pickups, LayerIndex.debris })
+                foreach (var other in new[] { LayerIndex.playerBody, LayerIndex.enemyBody, LayerIndex.entityPrecise, LayerIndex.projectile, LayerIndex.pickups, LayerIndex.debris })
+                    Physics.IgnoreLayerCollision(loose.intVal, other.intVal);
 
             Body("CommandoBody", 110f, 12f, 0f, 7f, 1.8f, 0.5f, 1, true);
             Body("HuntressBody", 90f, 12f, 0f, 7f, 1.8f, 0.5f, 1, true);

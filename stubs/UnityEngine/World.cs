@@ -184,6 +184,9 @@ namespace UnityEngine
             pendingDestroy.Add((o, Time.time + delay));
         }
 
+        /// <summary>Whether Destroy was called on the object and it is waiting for the end of the frame.</summary>
+        public static bool IsDestroying(Object o) => pendingDestroy.Any(p => ReferenceEquals(p.target, o) && p.at <= Time.time + 1e-6f);
+
         private static void RunDestroys()
         {
             var due = pendingDestroy.Where(p => p.at <= Time.time + 1e-6f).ToArray();
