@@ -135,10 +135,12 @@ namespace PatrickHost
             return body;
         }
 
-        /// <summary>An enemy projectile from the point flying at Patrick, fired by the nearest enemy.</summary>
-        public void Projectile(Vector3 from)
+        /// <summary>A projectile from the point flying at Patrick, fired by the named body or else by the nearest enemy.</summary>
+        public void Projectile(Vector3 from, string ownerName = null)
         {
-            var owner = Spawned.Where(b => b && b.teamComponent.teamIndex == TeamIndex.Monster).OrderBy(b => (b.corePosition - from).sqrMagnitude).FirstOrDefault();
+            var owner = ownerName != null
+                ? new[] { Player }.Concat(Spawned).FirstOrDefault(b => b && b.name == ownerName)
+                : Spawned.Where(b => b && b.teamComponent.teamIndex == TeamIndex.Monster).OrderBy(b => (b.corePosition - from).sqrMagnitude).FirstOrDefault();
             if (!owner || !Player) { World.Print("host: a projectile needs an enemy to fire it and Patrick to fly at"); return; }
             ProjectileManager.instance.FireProjectile(new FireProjectileInfo
             {
@@ -213,7 +215,8 @@ namespace PatrickHost
                     + (m.state is PatrickMod.Modules.BaseStates.BaseMeleeAttack melee ? $"(swing {melee.swingIndex})" : "")));
                 var buffs = string.Join(",", body.activeBuffs.Select(b => b.name));
                 yield return $"{body.name} [{body.teamComponent.teamIndex}] at {body.footPosition} hp {hc.health:0.##}/{hc.fullHealth:0.##} D {body.damage:0.##} armor {body.armor:0.##} speed {body.moveSpeed:0.##} level {body.level} "
-                    + $"{(body.characterMotor && body.characterMotor.isGrounded ? "grounded" : "airborne")} jumps {body.characterMotor?.jumpCount} flags {body.bodyFlags} buffs [{buffs}] {machines}";
+                    + $"{(body.characterMotor && body.characterMotor.isGrounded ? "grounded" : "airborne")} jumps {body.characterMotor?.jumpCount} flags {body.bodyFlags} buffs [{buffs}] {machines}"
+                    + (body.characterMotor && (body.characterMotor.Motor.CollidableLayers & LayerIndex.enemyBody.mask) == 0 ? " bodies-pass" : "");
                 foreach (var skill in body.GetComponents<GenericSkill>().Where(s => s.skillDef))
                     yield return $"  {skill.skillName}: {skill.skillDef.skillName} stock {skill.stock} cooldown {skill.cooldownRemaining:0.##}";
                 var model = body.modelLocator ? body.modelLocator.modelTransform : null;
@@ -223,6 +226,8 @@ namespace PatrickHost
                     var locator = model.GetComponent<ChildLocator>();
                     var shield = locator ? locator.FindChildGameObject("CartwheelShield") : null;
                     var animator = model.GetComponent<Animator>();
+                    var trails = model.GetComponentsInChildren<TrailRenderer>().Select(t => $"{t.name} {(t.emitting ? "emitting" : "idle")}").ToArray();
+                    if (trails.Length > 0) yield return "  trails: " + string.Join(", ", trails);
                     if (meshes.Any() || shield)
                         yield return $"  model: {string.Join(", ", meshes)}{(shield ? ", CartwheelShield " + (shield.activeSelf ? "on" : "off") : "")}{(animator ? $", idleVariant {animator.GetFloat("idleVariant")}" : "")}";
                 }

@@ -12,7 +12,7 @@ namespace PatrickHost
     {
         private const string Help =
             "commands: content | status | token <TOKEN> | loadout <primary|secondary|utility|special|fruit|skin> <n>\n" +
-            "  spawn <body> <x> <y> <z> [elite] [boss] [champion] [ally] [freezeimmune] | projectile <x> <y> <z>\n" +
+            "  spawn <body> <x> <y> <z> [elite] [boss] [champion] [ally] [freezeimmune] | projectile <x> <y> <z> [owner]\n" +
             "  aim <x> <y> <z> | move <x> <z> | hold|release|press <primary|secondary|utility|special> | jump\n" +
             "  hurt <amount> | level <n> | kill | display | wait <seconds> | block <x> <y> <z> <sx> <sy> <sz> | teleport <x> <y> <z> | quit";
 
@@ -59,7 +59,7 @@ namespace PatrickHost
                 case "token": Console.WriteLine(w[1] + " = " + RoR2.Language.GetString(w[1])); break;
                 case "loadout": host.Loadout(w[1], int.Parse(w[2])); break;
                 case "spawn": host.Spawn(w[1], V(2), w.Skip(5).ToList()); break;
-                case "projectile": host.Projectile(V(1)); break;
+                case "projectile": host.Projectile(V(1), w.Length > 4 ? w[4] : null); break;
                 case "aim": host.Aim(V(1)); break;
                 case "move": host.Move(Host.F(w[1]), Host.F(w[2])); break;
                 case "hold": host.Hold(w[1]); break;
