@@ -229,7 +229,8 @@ namespace PatrickHost
                     var trails = model.GetComponentsInChildren<TrailRenderer>().Select(t => $"{t.name} {(t.emitting ? "emitting" : "idle")}").ToArray();
                     if (trails.Length > 0) yield return "  trails: " + string.Join(", ", trails);
                     if (meshes.Any() || shield)
-                        yield return $"  model: {string.Join(", ", meshes)}{(shield ? ", CartwheelShield " + (shield.activeSelf ? "on" : "off") : "")}{(animator ? $", idleVariant {animator.GetFloat("idleVariant")}" : "")}";
+                        yield return $"  model: {string.Join(", ", meshes)}{(shield ? ", CartwheelShield " + (shield.activeSelf ? "on" : "off") : "")}{(animator ? $", idleVariant {animator.GetFloat("idleVariant")}" : "")}"
+                            + (shield && shield.activeSelf ? $", Dome {shield.transform.Find("Dome")?.localEulerAngles.z:0}, DomeInner {shield.transform.Find("DomeInner")?.localEulerAngles.z:0}" : "");
                 }
             }
             foreach (var o in World.Objects.Where(o => o.activeInHierarchy && o.name.EndsWith("(Clone)") || o.GetComponent<ProjectileController>()))

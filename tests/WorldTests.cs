@@ -61,6 +61,40 @@ namespace PatrickMod.Tests
             Assert.True(v.y * v.y / (2f * g) + start.y >= System.Math.Max(sy, ty) + apex - 1e-3f);
         }
 
+        private static Collider Wall(string name, float z)
+        {
+            var go = new GameObject(name) { layer = LayerIndex.world.intVal };
+            go.transform.position = new Vector3(0f, 0f, z);
+            return go.AddComponent<BoxCollider>();
+        }
+
+        [Fact]
+        public void FruitSweepReportsTheNearestHitItDoesNotIgnore()
+        {
+            var near = Wall("near", 3f);
+            var far = Wall("far", 6f);
+            int mask = LayerIndex.world.mask;
+            Assert.Same(near, PatrickFruitHitQuery.FirstHit(Vector3.zero, new Vector3(0f, 0f, 10f), 0.35f, mask, null));
+            Assert.Same(far, PatrickFruitHitQuery.FirstHit(Vector3.zero, new Vector3(0f, 0f, 10f), 0.35f, mask, c => c == near));
+            Assert.Null(PatrickFruitHitQuery.FirstHit(Vector3.zero, new Vector3(0f, 0f, 10f), 0.35f, mask, c => true));
+            Assert.Null(PatrickFruitHitQuery.FirstHit(Vector3.zero, new Vector3(0f, 0f, 1f), 0.35f, mask, null));
+            Assert.Null(PatrickFruitHitQuery.FirstHit(new Vector3(0f, 0f, 3f), Vector3.zero, 0.35f, mask, null)); // no step, no hit
+        }
+
+        [Fact]
+        public void HomingSteersTowardsTheTargetWithinItsCap()
+        {
+            var target = new GameObject("target");
+            target.transform.position = new Vector3(0f, 0f, 20f);
+            var turn = PatrickSkillHelpers.HomingAcceleration(Vector3.zero, new Vector3(10f, 0f, 0f), target, 9.81f);
+            Assert.True(turn.z > 0f && turn.x < 0f, turn.ToString());
+            Assert.True(turn.magnitude <= 160.001f);
+            var close = PatrickSkillHelpers.HomingAcceleration(new Vector3(0f, 0f, 19.9f), new Vector3(0f, 40f, -40f), target, 100f);
+            Assert.Equal(160f, close.magnitude, 2);
+            Assert.Equal(Vector3.zero, PatrickSkillHelpers.HomingAcceleration(new Vector3(0f, 0f, 20f), Vector3.zero, target, 9.81f));
+            Assert.Equal(Vector3.zero, PatrickSkillHelpers.HomingAcceleration(Vector3.zero, Vector3.forward, null, 9.81f));
+        }
+
         [Fact]
         public void CollisionToggleRestoresOnlyWhenEveryRequestIsReleasedAndNothingOverlaps()
         {

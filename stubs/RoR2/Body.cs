@@ -323,7 +323,7 @@ namespace RoR2
             if (!alive || amount <= 0f) return 0f;
             float before = health;
             health = Math.Min(fullHealth, health + amount);
-            if (nonRegen) World.Print($"heal: {name} +{health - before:0.##} -> {health:0.##}/{fullHealth:0.##}");
+            if (nonRegen && health > before) World.Print($"heal: {name} +{health - before:0.##} -> {health:0.##}/{fullHealth:0.##}");
             return health - before;
         }
 
