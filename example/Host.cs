@@ -261,6 +261,8 @@ namespace PatrickHost
                     if (controller) yield return $"skins on {skinModel.name}: {string.Join(", ", controller.skins.Select(s => Language.GetString(s.nameToken)))}";
                     var characterModel = skinModel.GetComponentInChildren<CharacterModel>(true);
                     var rules = characterModel && characterModel.itemDisplayRuleSet ? characterModel.itemDisplayRuleSet.keyAssetRuleGroups : new ItemDisplayRuleSet.KeyAssetRuleGroup[0];
+                    var anchors = skinModel.GetComponentInChildren<ChildLocator>(true)?.transformPairs.Select(p => p.name) ?? new string[0];
+                    yield return $"child locator on {skinModel.name}: {string.Join(", ", anchors)}";
                     yield return $"item displays on {skinModel.name}: {rules.Length} groups" + string.Concat(rules.SelectMany(g => g.displayRuleGroup.rules.Select(r =>
                         $"\n  {g.keyAsset.name} -> {r.childName} pos {r.localPos} angles {r.localAngles} scale {r.localScale}")));
                 }
