@@ -19,13 +19,6 @@ namespace BepInEx
         public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class BepInDependency : Attribute
-    {
-        public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-        public BepInDependency(string guid, DependencyFlags flags = DependencyFlags.HardDependency) { }
-    }
-
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; internal set; }

@@ -107,12 +107,10 @@ namespace RoR2
             public Renderer renderer;
             public Material defaultMaterial;
             public UnityEngine.Rendering.ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays;
         }
         public CharacterBody body;
         public RendererInfo[] baseRendererInfos = new RendererInfo[0];
         public ItemDisplayRuleSet itemDisplayRuleSet;
-        public bool autoPopulateLightInfos = true;
     }
 
     public class CharacterDirection : MonoBehaviour
@@ -140,7 +138,6 @@ namespace RoR2
         {
             public bool down, wasDown;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
             public void PushState(bool newState) { wasDown = down; down = newState; }
         }
         public ButtonState skill1, skill2, skill3, skill4, jump, sprint;

@@ -20,7 +20,6 @@ namespace RoR2
         public static implicit operator DamageTypeCombo(DamageType t) => new DamageTypeCombo { damageType = t };
         public static DamageTypeCombo GenericPrimary => new DamageTypeCombo { damageSource = DamageSource.Primary };
         public static DamageTypeCombo GenericSecondary => new DamageTypeCombo { damageSource = DamageSource.Secondary };
-        public static DamageTypeCombo GenericUtility => new DamageTypeCombo { damageSource = DamageSource.Utility };
         public static DamageTypeCombo GenericSpecial => new DamageTypeCombo { damageSource = DamageSource.Special };
     }
 
@@ -124,8 +123,6 @@ namespace RoR2
         public NetworkSoundEventIndex impactSound = NetworkSoundEventIndex.Invalid;
         private readonly List<HealthComponent> ignoredHealthComponentList = new List<HealthComponent>();
 
-        public void ResetIgnoredHealthComponents() => ignoredHealthComponentList.Clear();
-
         /// <summary>Hits each health component in the group's boxes once per attack.</summary>
         public bool Fire(List<HurtBox> hitResults = null)
         {
@@ -200,7 +197,7 @@ namespace RoR2
     public class BuffDef : ScriptableObject
     {
         public Color buffColor = Color.white;
-        public bool canStack, isDebuff, isHidden, isCooldown;
+        public bool canStack, isDebuff;
         public Sprite iconSprite;
         public int buffIndex = -1;
     }
@@ -223,7 +220,6 @@ namespace RoR2
     public class EffectComponent : MonoBehaviour
     {
         public bool applyScale, applyScaleFirst, parentToReferencedTransform;
-        public string soundName;
         public EffectData effectData;
     }
 
@@ -348,7 +344,6 @@ namespace RoR2.Audio
     {
         public string eventName;
         public NetworkSoundEventIndex index = NetworkSoundEventIndex.Invalid;
-        public uint akId;
     }
 
     public static class NetworkSoundEventCatalog

@@ -129,7 +129,6 @@ namespace RoR2
     public static class MasterCatalog
     {
         internal static readonly List<GameObject> masters = new List<GameObject>();
-        public static GameObject FindMasterPrefab(string name) => masters.FirstOrDefault(m => m.name == name);
         public static IEnumerable<GameObject> allMasters => masters;
     }
 
@@ -173,9 +172,9 @@ namespace RoR2
     public class SkinDefParams : ScriptableObject
     {
         [Serializable] public struct GameObjectActivation { public GameObject gameObject; public bool shouldActivate; }
-        [Serializable] public struct MeshReplacement { public Renderer renderer; public Mesh mesh; }
-        [Serializable] public struct ProjectileGhostReplacement { public GameObject projectilePrefab, projectileGhostReplacementPrefab; }
-        [Serializable] public struct MinionSkinReplacement { public GameObject minionBodyPrefab; public SkinDef minionSkin; }
+        [Serializable] public struct MeshReplacement { }
+        [Serializable] public struct ProjectileGhostReplacement { }
+        [Serializable] public struct MinionSkinReplacement { }
         public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
         public GameObjectActivation[] gameObjectActivations = new GameObjectActivation[0];
         public MeshReplacement[] meshReplacements = new MeshReplacement[0];

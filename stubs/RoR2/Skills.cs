@@ -274,7 +274,6 @@ namespace RoR2
         }
         public GenericSkill primary, secondary, utility, special;
         public PassiveSkill passiveSkill;
-        public GenericSkill[] allSkills => GetComponents<GenericSkill>();
         public GenericSkill GetSkill(SkillSlot slot) =>
             slot == SkillSlot.Primary ? primary : slot == SkillSlot.Secondary ? secondary : slot == SkillSlot.Utility ? utility : slot == SkillSlot.Special ? special : null;
     }
@@ -326,7 +325,7 @@ namespace RoR2
             if (rechargeStopwatch >= finalRechargeInterval)
             {
                 rechargeStopwatch = 0f;
-                stock = Math.Min(maxStock, stock + (skillDef ? Math.Max(1, skillDef.rechargeStock) : 1));
+                stock = Math.Min(maxStock, stock + 1);
                 World.Print($"skill: {name} {skillDef?.skillName} ready");
             }
         }
@@ -348,7 +347,6 @@ namespace RoR2.Skills
         }
         public Variant[] variants = new Variant[0];
         public uint defaultVariantIndex;
-        public SkillDef defaultSkillDef => variants.Length > 0 ? variants[defaultVariantIndex].skillDef : null;
     }
 
     public class SkillDef : ScriptableObject
@@ -360,9 +358,8 @@ namespace RoR2.Skills
         public string activationStateMachineName;
         public InterruptPriority interruptPriority = InterruptPriority.Skill;
         public float baseRechargeInterval = 1f;
-        public int baseMaxStock = 1, rechargeStock = 1, requiredStock = 1, stockToConsume = 1;
-        public bool resetCooldownTimerOnUse, fullRestockOnAssign = true, dontAllowPastMaxStocks, beginSkillCooldownOnSkillEnd,
-            isCombatSkill = true, cancelSprintingOnActivation = true, canceledFromSprinting, forceSprintDuringState, mustKeyPress, attackSpeedBuffsRestockSpeed;
+        public int baseMaxStock = 1, requiredStock = 1, stockToConsume = 1;
+        public bool beginSkillCooldownOnSkillEnd, isCombatSkill = true, cancelSprintingOnActivation = true, forceSprintDuringState, mustKeyPress;
 
         public virtual bool IsReady(GenericSkill skillSlot) => skillSlot.stock >= requiredStock;
 
@@ -380,7 +377,6 @@ namespace RoR2.Skills
         {
             skillSlot.stateMachine.SetInterruptState(InstantiateNextState(skillSlot), interruptPriority);
             skillSlot.stock -= stockToConsume;
-            if (resetCooldownTimerOnUse) skillSlot.rechargeStopwatch = 0f;
             var body = skillSlot.GetComponent<CharacterBody>();
             if (body && cancelSprintingOnActivation) body.isSprinting = false;
             World.Print($"skill: {skillSlot.name} {skillName} used");

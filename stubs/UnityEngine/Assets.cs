@@ -38,8 +38,6 @@ namespace UnityEngine
         }
 
         public bool Contains(string name) => entries.ContainsKey(name);
-        public string[] GetAllAssetNames() => entries.Keys.ToArray();
-        public void Unload(bool unloadAllLoadedObjects) { }
 
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name) as T;
 
@@ -170,7 +168,6 @@ namespace UnityEngine
     public static class JsonUtility
     {
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json);
-        public static string ToJson(object o) => JsonConvert.SerializeObject(o);
     }
 }
 
@@ -237,14 +234,6 @@ namespace UnityEngine.Networking
         public static void Spawn(GameObject o) { }
         public static void Destroy(GameObject o) => Object.Destroy(o);
     }
-
-    public class NetworkBehaviour : MonoBehaviour
-    {
-        public bool hasAuthority => true;
-        public bool isServer => NetworkServer.active;
-    }
-
-    public class NetworkIdentity : MonoBehaviour { }
 
     /// <summary>Keeps written values in order for a NetworkReader made from it.</summary>
     public class NetworkWriter

@@ -8,7 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
     public enum Space { World, Self }
 
     public class Object
@@ -16,7 +15,6 @@ namespace UnityEngine
         private string objectName = "";
         internal bool destroyed;
         public virtual string name { get => objectName; set => objectName = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
 
         public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
         public static bool operator ==(Object a, Object b)
@@ -38,7 +36,6 @@ namespace UnityEngine
         public static void Destroy(Object o) => World.Destroy(o, 0f);
         public static void Destroy(Object o, float delay) => World.Destroy(o, delay);
         public static void DestroyImmediate(Object o) => World.DestroyNow(o);
-        public static void DontDestroyOnLoad(Object o) { }
 
         /// <summary>Copies this asset for Instantiate; assets other than game objects copy their fields.</summary>
         internal virtual Object CloneAsset() => (Object)MemberwiseClone();
@@ -127,8 +124,6 @@ namespace UnityEngine
             }
             return default;
         }
-
-        public static GameObject Find(string name) => World.objects.FirstOrDefault(o => o && o.name == name);
     }
 
     public class Component : Object
@@ -166,7 +161,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => World.StartCoroutine(this, routine);
-        public void StopAllCoroutines() => World.StopCoroutines(this);
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -195,7 +189,7 @@ namespace UnityEngine
     }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -204,10 +198,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-        public Transform root => parentTransform == null ? this : parentTransform.root;
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -252,9 +242,6 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void Rotate(float x, float y, float z, Space space = Space.Self)
@@ -263,7 +250,6 @@ namespace UnityEngine
             if (space == Space.Self) localRotation = (localRotation * q).Normalized();
             else rotation = (q * rotation).Normalized();
         }
-        public void LookAt(Vector3 target) => rotation = Quaternion.LookRotation(target - position);
 
         /// <summary>Finds a direct child by name, or a path of names joined by '/'.</summary>
         public Transform Find(string path)
@@ -281,13 +267,5 @@ namespace UnityEngine
     public static class Application
     {
         public static bool isPlaying => true;
-        public static string persistentDataPath => System.IO.Path.GetTempPath();
-    }
-
-    public static class Debug
-    {
-        public static void Log(object message) => World.Print("[Debug] " + message);
-        public static void LogWarning(object message) => World.Print("[Debug:Warning] " + message);
-        public static void LogError(object message) => World.Print("[Debug:Error] " + message);
     }
 }

@@ -42,7 +42,6 @@ namespace UnityEngine
         }
         public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4) { name = "white" }; for (int i = 0; i < 16; i++) t.pixels[i] = Color.white; return t; } }
         public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply() { }
         internal void Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; }
     }
@@ -177,7 +176,7 @@ namespace UnityEngine
         }
     }
 
-    public class Light : Behaviour { public Color color = Color.white; public float range = 10f, intensity = 1f; }
+    public class Light : Behaviour { public Color color = Color.white; }
 
     public class Camera : Behaviour
     {
@@ -191,7 +190,6 @@ namespace UnityEngine
     {
         public RuntimeAnimatorController runtimeAnimatorController;
         public AnimatorCullingMode cullingMode;
-        public float speed = 1f;
         private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
         /// <summary>The state last played on each layer, by layer name.</summary>
@@ -212,7 +210,6 @@ namespace UnityEngine
         public float GetFloat(int id) => floats.TryGetValue(id, out var v) ? v : 0f;
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public void SetBool(string name, bool value) => bools[StringToHash(name)] = value;
-        public bool GetBool(string name) => bools.TryGetValue(StringToHash(name), out var v) && v;
         public int GetLayerIndex(string layer)
         {
             int i = layerNames.IndexOf(layer);
@@ -222,8 +219,6 @@ namespace UnityEngine
         public void Play(string state, int layer = 0, float normalizedTime = 0f) => playing[layerNames[Math.Max(0, Math.Min(layer, layerNames.Count - 1))]] = state;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) =>
             new AnimatorStateInfo(layer >= 0 && layer < layerNames.Count && playing.TryGetValue(layerNames[layer], out var s) ? s : null);
-        public void CrossFadeInFixedTime(string state, float duration, int layer = 0) => Play(state, layer);
-        public void Update(float deltaTime) { }
     }
 
     public struct AnimatorStateInfo
@@ -241,21 +236,7 @@ namespace UnityEngine
         public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
-        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1)) { smooth = true };
-        private bool smooth;
-        public float Evaluate(float t)
-        {
-            if (keys.Length == 0) return 0f;
-            if (t <= keys[0].time) return keys[0].value;
-            for (int i = 1; i < keys.Length; i++)
-                if (t <= keys[i].time)
-                {
-                    float u = (t - keys[i - 1].time) / Math.Max(1e-6f, keys[i].time - keys[i - 1].time);
-                    if (smooth) u = Mathf.SmoothStep(0f, 1f, u);
-                    return keys[i - 1].value + (keys[i].value - keys[i - 1].value) * u;
-                }
-            return keys[keys.Length - 1].value;
-        }
+        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
     }
 
     public struct GradientColorKey { public Color color; public float time; public GradientColorKey(Color c, float t) { color = c; time = t; } }

@@ -140,12 +140,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var co in coroutines.Where(c => c.owner == owner)) co.finished = true;
-            coroutines.RemoveAll(c => c.finished);
-        }
-
         private static void RunCoroutines()
         {
             foreach (var co in coroutines.ToArray())
@@ -340,8 +334,6 @@ namespace UnityEngine
         public static float fixedTime;
         public static float deltaTime = 0.02f;
         public static float fixedDeltaTime = 0.02f;
-        public static float timeScale = 1f;
-        public static float unscaledDeltaTime => deltaTime;
     }
 
     public static class Random
@@ -359,17 +351,6 @@ namespace UnityEngine
                 {
                     var v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
                     if (v.sqrMagnitude <= 1f) return v;
-                }
-            }
-        }
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                while (true)
-                {
-                    var v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.x * v.x + v.y * v.y <= 1f) return v;
                 }
             }
         }
