@@ -339,7 +339,7 @@ namespace RoR2
         public Color bodyColor = Color.white;
         public GameObject preferredPodPrefab, defaultCrosshairPrefab;
         public BodyFlags bodyFlags;
-        public float baseMaxHealth = 100f, baseRegen = 1f, baseArmor, baseMoveSpeed = 7f, baseJumpPower = 15f, baseDamage = 12f, baseAttackSpeed = 1f, baseCrit = 1f, baseAcceleration = 80f;
+        public float baseMaxHealth = 100f, baseRegen = 1f, baseArmor, baseMoveSpeed = 7f, baseJumpPower = 15f, baseDamage = 12f, baseAttackSpeed = 1f, baseCrit = 1f;
         public int baseJumpCount = 1;
         public float levelMaxHealth = 30f, levelRegen = 0.2f, levelArmor, levelDamage = 2.4f;
         public bool isChampion, isBoss, isElite, isPlayerControlled;
