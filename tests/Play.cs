@@ -11,8 +11,9 @@ namespace PatrickMod.Tests
     public class Play
     {
         public readonly string[] Lines;
-        public readonly string ConfigFile;
-        private Play(string[] lines, string configFile) { Lines = lines; ConfigFile = configFile; }
+        /// <summary>The plug-in's config file as the run left it.</summary>
+        public readonly string ConfigText;
+        private Play(string[] lines, string configText) { Lines = lines; ConfigText = configText; }
 
         /// <summary>
         /// The commands, one a line. prepare may change a private copy of the host's folder (its
@@ -40,14 +41,21 @@ namespace PatrickMod.Tests
             {
                 RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
             };
-            using var process = Process.Start(start);
-            var stderr = process.StandardError.ReadToEndAsync();
-            process.StandardInput.Write(commands.Replace(";", "\n") + "\nquit\n");
-            process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            if (process.ExitCode != 0) throw new Exception("host failed: " + stderr.Result + output);
-            return new Play(output.Split('\n').Select(l => l.TrimEnd('\r')).ToArray(), Path.Combine(config, PatrickPlugin.MODUID + ".cfg"));
+            try
+            {
+                using var process = Process.Start(start);
+                var stderr = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(commands.Replace(";", "\n") + "\nquit\n");
+                process.StandardInput.Close();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0) throw new Exception("host failed: " + stderr.Result + output);
+                return new Play(output.Split('\n').Select(l => l.TrimEnd('\r')).ToArray(), File.ReadAllText(Path.Combine(config, PatrickPlugin.MODUID + ".cfg")));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         public bool Has(string text) => Lines.Any(l => l.Contains(text));

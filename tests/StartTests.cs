@@ -48,14 +48,14 @@ namespace PatrickMod.Tests
         public void FirstLoadWritesTheDefaultsAndOldDefaultsMigrate()
         {
             var fresh = Play.Run("");
-            var text = File.ReadAllText(fresh.ConfigFile);
+            var text = fresh.ConfigText;
             Assert.Equal(27, text.Split('\n').Count(l => !l.StartsWith("#") && l.Contains(" = ")));
             Assert.Contains("Macho Headbutt Flop Damage = 6.5", text);
             Assert.Contains("Balance Revision = 2", text);
 
             var migrated = Play.Run("status", (host, config) => File.WriteAllText(Path.Combine(config, PatrickPlugin.MODUID + ".cfg"),
                 "[Patrick]\nMax Health = 200\nMacho Belly Bump Damage = 4\nHammer Throw Damage = 10\nMacho Headbutt Flop Damage = 9\nMacho Cartwheel Damage = 4.01\nBalance Revision = 0\n"));
-            text = File.ReadAllText(migrated.ConfigFile);
+            text = migrated.ConfigText;
             Assert.Contains("Macho Belly Bump Damage = 3.2", text);
             Assert.Contains("Hammer Throw Damage = 9\n", text);
             Assert.Contains("Macho Headbutt Flop Damage = 6.5", text);
