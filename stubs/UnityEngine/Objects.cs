@@ -57,7 +57,7 @@ namespace UnityEngine
         public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, World.Active) { }
+        public GameObject(string name) : this(name, true) { }
         internal GameObject(string name, bool inScene)
         {
             this.name = name;
@@ -207,6 +207,7 @@ namespace UnityEngine
             parentTransform?.children.Remove(this);
             parentTransform = p;
             p?.children.Add(this);
+            if (p != null && !p.gameObject.inScene && gameObject.inScene) World.LeaveScene(gameObject);
             if (worldPositionStays)
             {
                 position = pos; rotation = rot;

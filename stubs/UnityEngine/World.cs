@@ -20,8 +20,6 @@ namespace UnityEngine
         private static readonly List<(Object target, float at)> pendingDestroy = new List<(Object, float)>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
-        /// <summary>Whether new GameObjects enter the scene (false while prefabs are being built).</summary>
-        public static bool Active = true;
         /// <summary>Receives every printed event line; the host example writes it to the console.</summary>
         public static Action<string> Output = Console.WriteLine;
         /// <summary>Every printed event line since the last Reset.</summary>
@@ -38,6 +36,14 @@ namespace UnityEngine
         public static IEnumerable<GameObject> Objects => objects.Where(o => o).ToArray();
 
         internal static void Register(GameObject o) => objects.Add(o);
+
+        /// <summary>An object put under a prefab becomes part of that prefab.</summary>
+        internal static void LeaveScene(GameObject o)
+        {
+            o.inScene = false;
+            objects.Remove(o);
+            foreach (var child in o.transform.children) LeaveScene(child.gameObject);
+        }
 
         internal static bool HasAwoken(Component c) => awoken.Contains(c);
 
