@@ -8,12 +8,10 @@ using System.Globalization;
 using System.Linq;
 using BepInEx;
 using PatrickMod;
-using R2API;
 using RoR2;
 using RoR2.CharacterAI;
 using RoR2.ContentManagement;
 using RoR2.Projectile;
-using RoR2.Skills;
 using UnityEngine;
 
 namespace PatrickHost

@@ -27,6 +27,7 @@ namespace PatrickMod.Tests
 
             var ledge = Play.Run("block 0 0 0 4 10 4;teleport 0 10 0;wait 0.5;spawn LemurianBody 0 0 6;move 0 1;wait 0.4;press special;move 0 0;wait 3");
             Assert.InRange(Base(ledge, "3.5") / 60f, multiplier + 1.4f, multiplier + 1.6f); // 10 m more of drop
+            Assert.False(ledge.Has("damage: PatrickBody"));                          // landing at 48 m/s, no fall damage
         }
 
         [Fact]

@@ -199,6 +199,7 @@ namespace RoR2
             next = PushOutOfBodies(next);
 
             bool wasGrounded = isGrounded;
+            float fallSpeed = -velocity.y;
             isGrounded = false;
             if (velocity.y <= 0f && Time.time >= ungroundUntil
                 && Physics.Raycast(new Vector3(next.x, Math.Max(next.y, start.y), next.z), Vector3.down, out var ground, Math.Max(0f, start.y - next.y) + half + (wasGrounded ? 0.3f : 0.02f), LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
@@ -207,14 +208,17 @@ namespace RoR2
                 next.y = ground.point.y + half;
                 velocity.y = 0f;
                 isGrounded = true;
-                if (!wasGrounded) Landed();
+                if (!wasGrounded) Landed(fallSpeed);
             }
             transform.position = next;
         }
 
-        private void Landed()
+        /// <summary>Landing faster than 38 m/s hurts, 3 health a m/s over, unless the body ignores fall damage.</summary>
+        private void Landed(float fallSpeed)
         {
             jumpCount = 0;
+            if (fallSpeed > 38f && body && body.healthComponent && (body.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) == 0)
+                body.healthComponent.TakeDamage(new DamageInfo { damage = (fallSpeed - 38f) * 3f, position = transform.position });
             var sfx = GetComponent<SfxLocator>();
             if (sfx && !string.IsNullOrEmpty(sfx.landingSound)) Util.PlaySound(sfx.landingSound, gameObject);
         }
