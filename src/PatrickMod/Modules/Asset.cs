@@ -52,7 +52,6 @@ namespace PatrickMod.Modules
             }
             ConvertAllRenderersToHopooShader(effect);
             EffectComponent component = effect.GetComponent<EffectComponent>() ?? effect.AddComponent<EffectComponent>();
-            component.applyScale = false;
             component.parentToReferencedTransform = parentToTransform;
             if (!effect.GetComponent<DestroyOnTimer>())
                 effect.AddComponent<DestroyOnTimer>().duration = 12f;

@@ -144,8 +144,6 @@ namespace PatrickMod.Modules
             requiredStock = 0;
             stockToConsume = 0;
             cancelSprintingOnActivation = !agile;
-            if (agile)
-                keywordTokens = new string[] { "KEYWORD_AGILE" };
         }
     }
 }
