@@ -267,7 +267,7 @@ namespace UnityEngine
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public class ParticleSystem : Component
     {
-        internal readonly Settings settings = new Settings();
+        internal Settings settings = new Settings();
         public int particleCount { get; private set; }
         public bool isPlaying { get; private set; }
 
@@ -283,6 +283,7 @@ namespace UnityEngine
             public bool emission = true, shape = true, sizeOverLifetimeOn, colorOverLifetimeOn;
             public Vector3 shapeScale = Vector3.one;
             public float velocitySpeedModifier = 1f;
+            internal object Copy() => MemberwiseClone();
         }
 
         public MainModule main => new MainModule(settings);
@@ -291,6 +292,14 @@ namespace UnityEngine
         public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule(settings);
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(settings);
         public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule(settings);
+
+        /// <summary>A copy made by Instantiate gets its own settings, so changing it leaves the original alone.</summary>
+        internal override Object CloneAsset()
+        {
+            var copy = (ParticleSystem)base.CloneAsset();
+            copy.settings = (Settings)settings.Copy();
+            return copy;
+        }
 
         public void Play() => isPlaying = true;
         public void Stop(bool withChildren, ParticleSystemStopBehavior behavior)
