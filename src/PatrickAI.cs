@@ -26,6 +26,9 @@ namespace PatrickMod.Survivors.Patrick
             ai.aimVectorDampTime = 0.1f;
             ai.aimVectorMaxSpeed = 360f;
 
+            // Pick Up is added first: the Belly Bump driver holds at any distance up to 5 m, ready or
+            // not, so a later Pick Up driver would never be chosen.
+            AISkillDriver driverSecondary = masterPrefab.AddComponent<AISkillDriver>();
             AISkillDriver driverPrimary = masterPrefab.AddComponent<AISkillDriver>();
             driverPrimary.customName = "Use Primary Belly Bump";
             driverPrimary.skillSlot = SkillSlot.Primary;
@@ -66,7 +69,6 @@ namespace PatrickMod.Survivors.Patrick
             // A null override means no particular driver is forced to run after this one.
             driverPrimary.nextHighPriorityOverride = null;
 
-            AISkillDriver driverSecondary = masterPrefab.AddComponent<AISkillDriver>();
             driverSecondary.customName = "Use Secondary Pick Up";
             driverSecondary.skillSlot = SkillSlot.Secondary;
             // Fields not set here keep the AISkillDriver defaults, unlike the fully filled-in

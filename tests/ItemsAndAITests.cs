@@ -55,17 +55,19 @@ namespace PatrickMod.Tests
         }
 
         [Fact]
-        public void TheAIMasterBellyBumpsUpCloseAndCartwheelsInFromRange()
+        public void TheAIMasterPicksUpAndBellyBumpsUpCloseAndCartwheelsInFromRange()
         {
             var content = Play.Run("content");
             Assert.True(content.Has("master PatrickMonsterMaster: body PatrickBody, aim damp 0.1, max aim speed 360"));
-            Assert.Equal(new[] { "Use Primary Belly Bump: Primary 0-5 m, ready False, line of sight False",
-                "Use Secondary Pick Up: Secondary 0-4.5 m, ready True, line of sight False", "Use Utility Cartwheel: Utility 6-20 m, ready True, line of sight True",
+            Assert.Equal(new[] { "Use Secondary Pick Up: Secondary 0-4.5 m, ready True, line of sight False",
+                "Use Primary Belly Bump: Primary 0-5 m, ready False, line of sight False", "Use Utility Cartwheel: Utility 6-20 m, ready True, line of sight True",
                 "Use Special Belly Flop: Special 0-9 m, ready True, line of sight False", "Chase: None 0-Infinity m, ready False, line of sight False" },
                 content.With("  driver ").Select(l => l.Split(" driver ")[1].Split(", ChaseMoveTarget")[0]));
 
-            var close = Play.Run("spawn PatrickBody 0 0 3;wait 0.5");
-            Assert.True(close.Has("ai: PatrickBody2 driver -> Use Primary Belly Bump"), close.ToString());
+            // Up close Pick Up goes first while it is ready (a player is not grabbed: it carries fruit), then Belly Bump.
+            var close = Play.Run("spawn PatrickBody 0 0 3;wait 2");
+            Assert.True(close.Has("state: PatrickBody2 [Weapon] Idle -> PickUpTarget"), close.ToString());
+            Assert.True(close.Has("ai: PatrickBody2 driver -> Use Primary Belly Bump"));
             Assert.True(close.Has("state: PatrickBody2 [Weapon] Idle -> BellyBump"));
             Assert.True(close.Has("damage: PatrickBody -21.64 "));                           // 2.2 x 12 through 22 armour
 

@@ -161,10 +161,13 @@ namespace PatrickMod.Survivors.Patrick.Components {
                 Destroy(this);
                 return;
             }
-            // A dead or missing victim ends the grab in any mode and frees the owner from the
-            // carrying buff.
+            // A dead or missing victim ends the grab in any mode; only a carry still holds the
+            // owner's carrying buff, and Done keeps OnDestroy from clearing it a second time.
             if (!victimBody || !victimBody.healthComponent || !victimBody.healthComponent.alive) {
-                ClearOwnerBuff();
+                if (mode == Mode.Carried) {
+                    ClearOwnerBuff();
+                }
+                mode = Mode.Done;
                 Destroy(this);
                 return;
             }

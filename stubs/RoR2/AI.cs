@@ -58,11 +58,18 @@ namespace RoR2.CharacterAI
                 currentDriver = driver;
                 World.Print($"ai: {body.name} driver -> {(driver ? driver.customName : "none")}");
             }
-            bool press(SkillSlot slot) => driver && driver.skillSlot == slot && driver.buttonPressType != AISkillDriver.ButtonPressType.Abstain;
-            bank.skill1.PushState(press(SkillSlot.Primary));
-            bank.skill2.PushState(press(SkillSlot.Secondary));
-            bank.skill3.PushState(press(SkillSlot.Utility));
-            bank.skill4.PushState(press(SkillSlot.Special));
+            // A held button whose must-key-press skill is still ready was not taken (the body was
+            // busy): it is let go for a step, so the next step presses it again.
+            bool press(SkillSlot slot, InputBankTest.ButtonState button)
+            {
+                if (!driver || driver.skillSlot != slot || driver.buttonPressType == AISkillDriver.ButtonPressType.Abstain) return false;
+                var skill = body.skillLocator ? body.skillLocator.GetSkill(slot) : null;
+                return !(button.down && skill && skill.skillDef && skill.skillDef.mustKeyPress && skill.IsReady());
+            }
+            bank.skill1.PushState(press(SkillSlot.Primary, bank.skill1));
+            bank.skill2.PushState(press(SkillSlot.Secondary, bank.skill2));
+            bank.skill3.PushState(press(SkillSlot.Utility, bank.skill3));
+            bank.skill4.PushState(press(SkillSlot.Special, bank.skill4));
             bank.jump.PushState(false);
             if (!driver) { bank.moveVector = Vector3.zero; return; }
             var to = enemy.corePosition - body.corePosition;
