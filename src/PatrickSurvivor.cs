@@ -692,10 +692,9 @@ namespace PatrickMod.Survivors.Patrick
                     continue;
                 }
 
-                // Item1 is the name token and Item2 the icon name. A missing icon falls back to
-                // texMainSkin.
-                var skinDef = Skins.CreateSkinDef(SkinInfo[skinId].Item1,
-                    Icon(SkinInfo[skinId].Item2) ?? Icon("texMainSkin"),
+                // A missing icon falls back to texMainSkin.
+                var skinDef = Skins.CreateSkinDef(SkinInfo[skinId].nameToken,
+                    Icon(SkinInfo[skinId].icon) ?? Icon("texMainSkin"),
                     defaultRenderers,
                     model.gameObject);
 

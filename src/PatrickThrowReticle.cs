@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace PatrickMod.Survivors.Patrick
 {
-    // Target reticle for Throw Rocks. On the owner: looks for a lockable HurtBox along the aim
+    // Target reticle for the throws. On the owner: looks for a lockable HurtBox along the aim
     // ray and shows the target-hand reticle floating 0.6 m above it. On lock-on it starts large and
     // transparent, then shrinks and fades in; it is hidden when no target is found.
     public class PatrickThrowReticle : MonoBehaviour

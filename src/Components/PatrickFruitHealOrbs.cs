@@ -98,9 +98,9 @@ namespace PatrickMod.Survivors.Patrick.Components {
                     body.drag = 0.1f;
                     body.constraints = RigidbodyConstraints.FreezeRotation;
                     body.velocity = velocity;
-                    var capsule = orb.GetComponent<PatrickFruitHealOrbs>();
-                    capsule.launchBody = body;
-                    capsule.launchVelocity = velocity;
+                    var healOrbs = orb.GetComponent<PatrickFruitHealOrbs>();
+                    healOrbs.launchBody = body;
+                    healOrbs.launchVelocity = velocity;
                 }
                 NetworkServer.Spawn(orb);
             }

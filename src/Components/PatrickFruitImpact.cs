@@ -94,9 +94,9 @@ namespace PatrickMod.Survivors.Patrick.Components {
                 if (report.damageInfo.inflictor == gameObject && report.damageDealt > 0f && report.victimTeamIndex != team) {
                     damagedEnemy = true;
                     if (freezy && report.victimBody) {
-                        var motor = report.victimBody.GetComponent<SetStateOnHurt>();
-                        if (motor && motor.canBeFrozen && !report.victimBody.HasBuff(DLC2Content.Buffs.FreezeImmune)) {
-                            motor.SetFrozen(3f);
+                        var stateOnHurt = report.victimBody.GetComponent<SetStateOnHurt>();
+                        if (stateOnHurt && stateOnHurt.canBeFrozen && !report.victimBody.HasBuff(DLC2Content.Buffs.FreezeImmune)) {
+                            stateOnHurt.SetFrozen(3f);
                         }
                     }
                 }

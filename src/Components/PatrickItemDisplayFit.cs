@@ -200,13 +200,13 @@ namespace PatrickMod.Survivors.Patrick.Components
             // Glasses are flattened along their depth.
             if (prefab.name.ToLowerInvariant().Contains("glasses")) scale.z *= 0.3f;
             // These are the half-sizes after scaling, still in the prefab's own axes.
-            Vector3 mirrored = Vector3.Scale(bounds.extents, scale);
+            Vector3 scaledExtents = Vector3.Scale(bounds.extents, scale);
             // This is the support of the rotated box along outward: each rotated axis adds its
             // half-size weighted by how far it points along outward, giving the box's
             // half-thickness in that direction.
-            float support = Mathf.Abs(Vector3.Dot(outward, rotation * Vector3.right)) * mirrored.x
-                          + Mathf.Abs(Vector3.Dot(outward, rotation * Vector3.up))    * mirrored.y
-                          + Mathf.Abs(Vector3.Dot(outward, rotation * Vector3.forward)) * mirrored.z;
+            float support = Mathf.Abs(Vector3.Dot(outward, rotation * Vector3.right)) * scaledExtents.x
+                          + Mathf.Abs(Vector3.Dot(outward, rotation * Vector3.up))    * scaledExtents.y
+                          + Mathf.Abs(Vector3.Dot(outward, rotation * Vector3.forward)) * scaledExtents.z;
             // Subtracting the rotated, scaled centre puts the box centre at support - 0.015 along
             // outward, so the near face sinks 0.015 into the surface. For example, outward up,
             // identity rotation, a scaled half-size y of 0.05 and a centre y of 0.02 give a

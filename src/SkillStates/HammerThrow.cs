@@ -197,7 +197,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
             PatrickSkillHelpers.HideHeldFruit(base.characterBody);
 
             float releaseRange = UnityEngine.Mathf.Lerp(30f, 70f, charge);
-            float speed = UnityEngine.Mathf.Lerp(2f, 8f, charge);
+            float blastRadius = UnityEngine.Mathf.Lerp(2f, 8f, charge);
             float damage = UnityEngine.Mathf.Lerp(3f, PatrickConfig.hammerDamage.Value, charge);
 
             if (victim)
@@ -216,8 +216,8 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
                         }
 
                         float height = UnityEngine.Mathf.Max(6f, releaseRange * 0.2f);
-                        Vector3 waypoint = PatrickSkillHelpers.ComputeInterceptArc(start, end, endTarget, height, 100f);
-                        controller.Throw(waypoint, 100f, damage, speed, base.RollCrit(), endTarget);
+                        Vector3 velocity = PatrickSkillHelpers.ComputeInterceptArc(start, end, endTarget, height, 100f);
+                        controller.Throw(velocity, 100f, damage, blastRadius, base.RollCrit(), endTarget);
                     }
                 }
             }
