@@ -732,14 +732,14 @@ namespace PatrickMod.Survivors.Patrick
 
         private void AddHooks()
         {
-            R2API.RecalculateStatsAPI.GetStatCoefficients += RecalculateStatsAPI_GetStatCoefficients;
+            RecalculateStatsAPI.GetStatCoefficients += RecalculateStatsAPI_GetStatCoefficients;
         }
 
         /// <summary>
         /// Runs for every body the stat hook is raised for. Only the buff checks tie the effect to
         /// this survivor.
         /// </summary>
-        private void RecalculateStatsAPI_GetStatCoefficients(CharacterBody sender, R2API.RecalculateStatsAPI.StatHookEventArgs args)
+        private void RecalculateStatsAPI_GetStatCoefficients(CharacterBody sender, RecalculateStatsAPI.StatHookEventArgs args)
         {
             // Adds a flat 80 armor. For example, the base 22 rises to 102 while the cartwheel buff
             // is active, before any other armor sources.

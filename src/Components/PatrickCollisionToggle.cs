@@ -21,7 +21,7 @@ namespace PatrickMod.Survivors.Patrick.Components
         /// </summary>
         private const float maxRestoreDelay = 2f;
 
-        private RoR2.CharacterMotor motor;
+        private CharacterMotor motor;
         /// <summary>
         /// Number of outstanding Acquire calls; restoration is considered only when it is zero.
         /// </summary>
@@ -41,7 +41,7 @@ namespace PatrickMod.Survivors.Patrick.Components
         // Player and enemy body layers. Other layers, including the world, are intentionally kept.
         private static int BodyMask => 1 << LayerIndex.playerBody.intVal | 1 << LayerIndex.enemyBody.intVal;
 
-        public static void Acquire(RoR2.CharacterMotor characterMotor)
+        public static void Acquire(CharacterMotor characterMotor)
         {
             if (!characterMotor || !characterMotor.Motor) return;
             PatrickCollisionToggle toggle = characterMotor.GetComponent<PatrickCollisionToggle>();
@@ -63,7 +63,7 @@ namespace PatrickMod.Survivors.Patrick.Components
             }
         }
 
-        public static void Release(RoR2.CharacterMotor characterMotor)
+        public static void Release(CharacterMotor characterMotor)
         {
             if (!characterMotor) return;
             PatrickCollisionToggle toggle = characterMotor.GetComponent<PatrickCollisionToggle>();

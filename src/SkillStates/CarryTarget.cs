@@ -72,8 +72,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
             if (base.fixedAge >= 0.25f && released)
             {
                 hasThrown = true;
-                GameObject targetObject;
-                Vector3 targetPoint = Components.PatrickSkillHelpers.FindThrowTargetPoint(base.characterBody, base.GetAimRay(), 20f, victim, out targetObject);
+                Vector3 targetPoint = Components.PatrickSkillHelpers.FindThrowTargetPoint(base.characterBody, base.GetAimRay(), 20f, victim, out GameObject targetObject);
                 outer.SetNextState(new ThrowTarget
                 {
                     victim = victim,

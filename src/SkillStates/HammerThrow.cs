@@ -17,16 +17,16 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
 
         public GameObject heldVictim => victim;
 
-        public float charge => UnityEngine.Mathf.Clamp01((base.fixedAge - 0.4f - 0.3f) / UnityEngine.Mathf.Max(0.1f, maxCharge - 0.3f));
+        public float charge => Mathf.Clamp01((base.fixedAge - 0.4f - 0.3f) / Mathf.Max(0.1f, maxCharge - 0.3f));
 
         public override void OnEnter()
         {
             base.OnEnter();
             if (grabResolved)
             {
-                PatrickCollisionToggle.Acquire(this.characterMotor);
+                PatrickCollisionToggle.Acquire(characterMotor);
             }
-            maxCharge = UnityEngine.Mathf.Max(0.1f, PatrickConfig.hammerMaxChargeTime.Value);
+            maxCharge = Mathf.Max(0.1f, PatrickConfig.hammerMaxChargeTime.Value);
             if (!grabResolved)
             {
                 if (base.isAuthority)
@@ -75,33 +75,31 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
             if (!spinStarted && base.fixedAge >= 0.4f)
             {
                 spinStarted = true;
-                this.PlayAnimation("FullBody, Override", "hammer_spin_m");
+                PlayAnimation("FullBody, Override", "hammer_spin_m");
             }
 
-            loopSoundTimer += UnityEngine.Time.fixedDeltaTime;
+            loopSoundTimer += Time.fixedDeltaTime;
             if (loopSoundTimer >= 0.75f)
             {
                 loopSoundTimer = 0f;
                 loopSoundId = Util.PlaySound("Play_Patrick_HammerSpin", gameObject);
             }
 
-            if (!this.isAuthority)
+            if (!isAuthority)
             {
                 return;
             }
 
-            PatrickThrowReticle.Show(base.characterBody, victim, UnityEngine.Mathf.Lerp(30f, 70f, this.charge));
+            PatrickThrowReticle.Show(base.characterBody, victim, Mathf.Lerp(30f, 70f, charge));
 
             bool releasedEarly = !base.IsKeyDownAuthority();
             bool pastMinimum = base.fixedAge >= 0.4f + 0.3f;
             bool expired = base.fixedAge >= 0.4f + maxCharge + 1f;
             if ((releasedEarly && pastMinimum) || expired)
             {
-                float releaseCharge = this.charge;
-                float releaseRange = UnityEngine.Mathf.Lerp(30f, 70f, releaseCharge);
-                UnityEngine.Vector3 targetPoint;
-                UnityEngine.GameObject targetObject;
-                targetPoint = PatrickSkillHelpers.FindThrowTargetPoint(base.characterBody, base.GetAimRay(), releaseRange, victim, out targetObject);
+                float releaseCharge = charge;
+                float releaseRange = Mathf.Lerp(30f, 70f, releaseCharge);
+                Vector3 targetPoint = PatrickSkillHelpers.FindThrowTargetPoint(base.characterBody, base.GetAimRay(), releaseRange, victim, out GameObject targetObject);
                 outer.SetNextState(new HammerThrowRelease
                 {
                     victim = victim,
@@ -118,31 +116,25 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
             if (grabResolved)
             {
                 PatrickSkillHelpers.HideHeldFruit(base.characterBody);
-            }
-            if (grabResolved)
-            {
                 if (loopSoundId != 0)
                 {
                     AkSoundEngine.StopPlayingID(loopSoundId);
                 }
-            }
-            if (grabResolved)
-            {
-                PatrickCollisionToggle.Release(this.characterMotor);
+                PatrickCollisionToggle.Release(characterMotor);
             }
             base.OnExit();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.PrioritySkill;
 
-        public override void OnSerialize(UnityEngine.Networking.NetworkWriter writer)
+        public override void OnSerialize(NetworkWriter writer)
         {
             base.OnSerialize(writer);
             writer.Write(victim);
             writer.Write(grabResolved);
         }
 
-        public override void OnDeserialize(UnityEngine.Networking.NetworkReader reader)
+        public override void OnDeserialize(NetworkReader reader)
         {
             base.OnDeserialize(reader);
             victim = reader.ReadGameObject();
@@ -164,7 +156,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
         public override void OnEnter()
         {
             base.OnEnter();
-            PatrickCollisionToggle.Acquire(this.characterMotor);
+            PatrickCollisionToggle.Acquire(characterMotor);
             duration = 0.6f / attackSpeedStat;
             base.StartAimMode(duration + 0.5f);
             PlayAnimation("FullBody, Override", "hammer_throw_m", "Hammer.playbackRate", duration);
@@ -185,9 +177,9 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
                 Throw();
             }
 
-            if (this.isAuthority && base.fixedAge >= duration)
+            if (isAuthority && base.fixedAge >= duration)
             {
-                this.outer.SetNextStateToMain();
+                outer.SetNextStateToMain();
             }
         }
 
@@ -196,9 +188,9 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
             Util.PlaySound("Play_Patrick_HammerRelease", gameObject);
             PatrickSkillHelpers.HideHeldFruit(base.characterBody);
 
-            float releaseRange = UnityEngine.Mathf.Lerp(30f, 70f, charge);
-            float blastRadius = UnityEngine.Mathf.Lerp(2f, 8f, charge);
-            float damage = UnityEngine.Mathf.Lerp(3f, PatrickConfig.hammerDamage.Value, charge);
+            float releaseRange = Mathf.Lerp(30f, 70f, charge);
+            float blastRadius = Mathf.Lerp(2f, 8f, charge);
+            float damage = Mathf.Lerp(3f, PatrickConfig.hammerDamage.Value, charge);
 
             if (victim)
             {
@@ -215,13 +207,13 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
                             releaseRange *= PatrickConfig.eliteThrowDistance.Value;
                         }
 
-                        float height = UnityEngine.Mathf.Max(6f, releaseRange * 0.2f);
+                        float height = Mathf.Max(6f, releaseRange * 0.2f);
                         Vector3 velocity = PatrickSkillHelpers.ComputeInterceptArc(start, end, endTarget, height, 100f);
                         controller.Throw(velocity, 100f, damage, blastRadius, base.RollCrit(), endTarget);
                     }
                 }
             }
-            else if (this.isAuthority)
+            else if (isAuthority)
             {
                 PatrickSkillHelpers.FireFruit(gameObject, base.characterBody, base.GetAimRay(), targetPoint, damage * damageStat, base.RollCrit(), targetObject);
             }
@@ -229,7 +221,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
 
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.PrioritySkill;
 
-        public override void OnSerialize(UnityEngine.Networking.NetworkWriter writer)
+        public override void OnSerialize(NetworkWriter writer)
         {
             base.OnSerialize(writer);
             writer.Write(victim);
@@ -238,7 +230,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
             writer.Write(targetObject);
         }
 
-        public override void OnDeserialize(UnityEngine.Networking.NetworkReader reader)
+        public override void OnDeserialize(NetworkReader reader)
         {
             base.OnDeserialize(reader);
             victim = reader.ReadGameObject();
@@ -250,7 +242,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
         public override void OnExit()
         {
             PatrickSkillHelpers.HideHeldFruit(base.characterBody);
-            PatrickCollisionToggle.Release(this.characterMotor);
+            PatrickCollisionToggle.Release(characterMotor);
             base.OnExit();
         }
     }

@@ -25,7 +25,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
         {
             base.FixedUpdate();
 
-            if (!this.isAuthority)
+            if (!isAuthority)
             {
                 return;
             }
