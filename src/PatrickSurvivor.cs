@@ -744,14 +744,14 @@ namespace PatrickMod.Survivors.Patrick
             // Adds a flat 80 armor. For example, the base 22 rises to 102 while the cartwheel buff
             // is active, before any other armor sources.
             if (sender.HasBuff(PatrickBuffs.cartwheelArmor)) {
-                args.armorAdd += 80f;
+                args.armorAdd += PatrickStaticValues.machoCartwheelArmor;
             }
 
             // carrying a grabbed enemy slows Patrick down
             if (sender.HasBuff(PatrickBuffs.carryingEnemy)) {
                 // Adds about one third to the movement-speed reduction multiplier for as long as
                 // the carrying buff is present.
-                args.moveSpeedReductionMultAdd += 0.33333337f;
+                args.moveSpeedReductionMultAdd += 1f / PatrickStaticValues.carryMoveSpeedMultiplier - 1f;
             }
         }
     }

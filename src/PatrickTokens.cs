@@ -59,10 +59,10 @@ namespace PatrickMod.Survivors.Patrick
             Language.Add($"{prefix}HUNGOVER_SKIN_NAME", "Goober Hangover");
 
             // The grab range comes from config and is rounded to one decimal place by M. The 75%
-            // carry speed is a fixed literal.
+            // carry speed is the carry move speed multiplier that the stat hook applies.
             Language.Add($"{prefix}KEYWORD_GRAB", Tokens.KeywordText(
                 "Grab",
-                $"Lift a grabbable enemy within <style=cIsUtility>{M(PatrickConfig.grabReach.Value)}</style> in front of you. Held enemies are <style=cIsUtility>stunned</style> and Patrick moves at <style=cIsUtility>{Pct(0.75f)}</style> speed."));
+                $"Lift a grabbable enemy within <style=cIsUtility>{M(PatrickConfig.grabReach.Value)}</style> in front of you. Held enemies are <style=cIsUtility>stunned</style> and Patrick moves at <style=cIsUtility>{Pct(PatrickStaticValues.carryMoveSpeedMultiplier)}</style> speed."));
 
             // Fruit modifier text (applied to throws).
             Language.Add($"{prefix}FRUIT_WATERMELON_NAME", "Watermelon");
@@ -92,9 +92,10 @@ namespace PatrickMod.Survivors.Patrick
 
             Language.Add(prefix + "SECONDARY_HAMMER_NAME", "Hammer Throw");
             // Only the charge time, the upper damage bound and the health fraction come from
-            // config. The 30-70m range, the 300% lower bound and the blast radii are literals. The
-            // charge time is interpolated raw, with no rounding or unit helper.
-            Language.Add(prefix + "SECONDARY_HAMMER_DESCRIPTION", $"<style=cIsUtility>Grab</style> an enemy and hold to spin for up to <style=cIsUtility>{PatrickConfig.hammerMaxChargeTime.Value}s</style>. Release to hurl it <style=cIsUtility>{M(30f)}-{M(70f)}</style> for <style=cIsDamage>{Pct(3f)}-{Pct(PatrickConfig.hammerDamage.Value)} damage</style>, plus up to <style=cIsDamage>{Pct(PatrickConfig.enemyThrowHealthFraction.Value)} of its maximum health</style>, scaling with charge. Enemy blast radius: <style=cIsUtility>{M(2f)}-{M(8f)}</style>. With no enemy in reach, use a charged fruit throw with <style=cIsDamage>{Pct(PatrickConfig.fruitDamageBoost.Value)} normal fruit damage</style> and a fixed <style=cIsUtility>{M(4f)}</style> blast (6m with Freezy Fruit). <style=cIsUtility>4s cooldown</style> after the throw ends.");
+            // config. The 30-70m range, the 300% lower bound and the blast radii come from
+            // PatrickStaticValues, as in the throw itself. The charge time is interpolated raw,
+            // with no rounding or unit helper.
+            Language.Add(prefix + "SECONDARY_HAMMER_DESCRIPTION", $"<style=cIsUtility>Grab</style> an enemy and hold to spin for up to <style=cIsUtility>{PatrickConfig.hammerMaxChargeTime.Value}s</style>. Release to hurl it <style=cIsUtility>{M(PatrickStaticValues.hammerMinDistance)}-{M(PatrickStaticValues.hammerMaxDistance)}</style> for <style=cIsDamage>{Pct(PatrickStaticValues.hammerMinDamageCoefficient)}-{Pct(PatrickConfig.hammerDamage.Value)} damage</style>, plus up to <style=cIsDamage>{Pct(PatrickConfig.enemyThrowHealthFraction.Value)} of its maximum health</style>, scaling with charge. Enemy blast radius: <style=cIsUtility>{M(PatrickStaticValues.hammerMinBlastRadius)}-{M(PatrickStaticValues.hammerMaxBlastRadius)}</style>. With no enemy in reach, use a charged fruit throw with <style=cIsDamage>{Pct(PatrickConfig.fruitDamageBoost.Value)} normal fruit damage</style> and a fixed <style=cIsUtility>{M(PatrickStaticValues.fruitBlastRadius)}</style> blast (6m with Freezy Fruit). <style=cIsUtility>4s cooldown</style> after the throw ends.");
 
             Language.Add($"{prefix}UTILITY_CARTWHEEL_NAME", "Cartwheel");
             // Float literals such as 1.5f and 0.5f interpolate with default formatting, appearing

@@ -39,7 +39,7 @@ namespace PatrickMod.Survivors.Patrick.Components {
             }
             age += Time.fixedDeltaTime;
             // A fruit that never hits anything is removed after 15 s.
-            if (age >= 15f) {
+            if (age >= PatrickStaticValues.fruitLifetime) {
                 NetworkServer.Destroy(gameObject);
                 return;
             }
@@ -112,7 +112,7 @@ namespace PatrickMod.Survivors.Patrick.Components {
                     baseDamage = damage.damage,
                     crit = damage.crit,
                     position = position,
-                    radius = freezy ? 6f : 4f,
+                    radius = freezy ? 6f : PatrickStaticValues.fruitBlastRadius,
                     baseForce = 300f,
                     falloffModel = BlastAttack.FalloffModel.None,
                     procCoefficient = projectile.procCoefficient,
@@ -126,7 +126,7 @@ namespace PatrickMod.Survivors.Patrick.Components {
                 Spawn(PatrickAssets.fruitIceEffect, position, 6f);
                 Spawn(PatrickAssets.fruitBandEffect, position, 1.5f);
             } else {
-                Spawn(PatrickAssets.fruitHealEffect, position, 4f);
+                Spawn(PatrickAssets.fruitHealEffect, position, PatrickStaticValues.fruitBlastRadius);
                 HealAllies(position, team);
                 // Heal orbs appear only when the healing burst hurt no enemy.
                 if (!damagedEnemy) {
@@ -141,7 +141,7 @@ namespace PatrickMod.Survivors.Patrick.Components {
                 var body = teammate ? teammate.GetComponent<CharacterBody>() : null;
                 // A squared distance of 16 means allies within 4 units of the burst, the same as
                 // the healing blast radius. Each one heals 15 percent.
-                if (body && body.healthComponent && body.healthComponent.alive && (body.corePosition - position).sqrMagnitude <= 16f) {
+                if (body && body.healthComponent && body.healthComponent.alive && (body.corePosition - position).sqrMagnitude <= PatrickStaticValues.fruitBlastRadius * PatrickStaticValues.fruitBlastRadius) {
                     body.healthComponent.HealFraction(0.15f, default(ProcChainMask));
                 }
             }

@@ -212,7 +212,7 @@ namespace PatrickMod.Survivors.Patrick.Components {
                     }
                     // The enemy check waits 0.12 s so nearby enemies at the throw start do not set
                     // it off. The 3 s limit ends flights that never hit anything.
-                    if ((flightTime > 0.12f && HitsOtherEnemy(next)) || flightTime >= 3f) {
+                    if ((flightTime > 0.12f && HitsOtherEnemy(next)) || flightTime >= PatrickStaticValues.throwFlightMaxTime) {
                         SetVictimPosition(next);
                         Explode(next);
                         return;
@@ -307,7 +307,7 @@ namespace PatrickMod.Survivors.Patrick.Components {
             }
             if (victimBody) {
                 ZeroVictimVelocity();
-                Stun(victimBody, 1f);
+                Stun(victimBody, PatrickStaticValues.thrownStunDuration);
             }
             Destroy(this);
         }

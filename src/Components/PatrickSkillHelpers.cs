@@ -56,7 +56,7 @@ namespace PatrickMod.Survivors.Patrick.Components
                 var bodyDir = body.corePosition - origin;
                 bodyDir.y = 0f;
                 var angle = bodyDir.sqrMagnitude > 0.01f ? Vector3.Angle(forward, bodyDir) : 0f;
-                if (dist > 1f && angle > 60f) continue;
+                if (dist > 1f && angle > PatrickStaticValues.grabAngle) continue;
 
                 if (Physics.Linecast(origin, victimPoint, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)) continue;
 
@@ -129,17 +129,17 @@ namespace PatrickMod.Survivors.Patrick.Components
         public static Vector3 HomingAcceleration(Vector3 pos, Vector3 vel, GameObject target, float gravity)
         {
             if (!TryGetHomingPoint(target, out var point)) { return Vector3.zero; }
-            var speed = Mathf.Max(vel.magnitude, 15f);
+            var speed = Mathf.Max(vel.magnitude, PatrickStaticValues.throwHomingMinSpeed);
             var dist = Vector3.Distance(pos, point);
             var lead = GetTargetVelocity(target) * (dist / speed);
             var toTarget = point + lead - pos;
             if (toTarget.sqrMagnitude < 1e-4f) { return Vector3.zero; }
-            const float turnRate = 2.5f;
+            const float turnRate = PatrickStaticValues.throwHomingTurnRate;
             var desiredVel = toTarget.normalized * speed;
-            var turnBoost = Mathf.Clamp(12f / Mathf.Max(dist, 0.1f), 0.35f, 5f);
+            var turnBoost = Mathf.Clamp(PatrickStaticValues.throwHomingFalloff / Mathf.Max(dist, 0.1f), 0.35f, 5f);
             var steer = (desiredVel - vel) * (turnRate * turnBoost);
             steer += Vector3.up * gravity * Mathf.Clamp01(turnRate * turnBoost / turnRate - 0.35f);
-            return Vector3.ClampMagnitude(steer, 160f);
+            return Vector3.ClampMagnitude(steer, PatrickStaticValues.throwHomingMaxAccel);
         }
 
         /// <summary>
@@ -387,7 +387,7 @@ namespace PatrickMod.Survivors.Patrick.Components
             private void LateUpdate()
             {
                 if (!owner) { Destroy(gameObject); return; }
-                PatrickSkillHelpers.GetHandHoldPose(owner, 0.65f, out var pos, out var rot);
+                PatrickSkillHelpers.GetHandHoldPose(owner, PatrickStaticValues.hammerFruitHoldRadius, out var pos, out var rot);
                 transform.SetPositionAndRotation(pos, rot);
             }
         }

@@ -43,7 +43,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
 
             if (base.isAuthority)
             {
-                PatrickThrowReticle.Show(base.characterBody, victim, 20f);
+                PatrickThrowReticle.Show(base.characterBody, victim, PatrickStaticValues.throwDistance);
             }
         }
 
@@ -69,10 +69,10 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
             }
 
             bool released = !base.IsKeyDownAuthority() || base.fixedAge >= PatrickConfig.carryMaxDuration.Value;
-            if (base.fixedAge >= 0.25f && released)
+            if (base.fixedAge >= PatrickStaticValues.carryMinDuration && released)
             {
                 hasThrown = true;
-                Vector3 targetPoint = Components.PatrickSkillHelpers.FindThrowTargetPoint(base.characterBody, base.GetAimRay(), 20f, victim, out GameObject targetObject);
+                Vector3 targetPoint = Components.PatrickSkillHelpers.FindThrowTargetPoint(base.characterBody, base.GetAimRay(), PatrickStaticValues.throwDistance, victim, out GameObject targetObject);
                 outer.SetNextState(new ThrowTarget
                 {
                     victim = victim,

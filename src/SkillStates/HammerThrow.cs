@@ -17,7 +17,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
 
         public GameObject heldVictim => victim;
 
-        public float charge => Mathf.Clamp01((base.fixedAge - 0.4f - 0.3f) / Mathf.Max(0.1f, maxCharge - 0.3f));
+        public float charge => Mathf.Clamp01((base.fixedAge - PatrickStaticValues.hammerStartDuration - PatrickStaticValues.hammerMinChargeTime) / Mathf.Max(0.1f, maxCharge - PatrickStaticValues.hammerMinChargeTime));
 
         public override void OnEnter()
         {
@@ -43,7 +43,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
                 return;
             }
 
-            PlayAnimation("FullBody, Override", "hammer_start_m", "Hammer.playbackRate", 0.4f);
+            PlayAnimation("FullBody, Override", "hammer_start_m", "Hammer.playbackRate", PatrickStaticValues.hammerStartDuration);
             loopSoundId = Util.PlaySound("Play_Patrick_HammerSpin", gameObject);
 
             if (NetworkServer.active && victim)
@@ -72,14 +72,14 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
 
             base.StartAimMode(0.5f);
 
-            if (!spinStarted && base.fixedAge >= 0.4f)
+            if (!spinStarted && base.fixedAge >= PatrickStaticValues.hammerStartDuration)
             {
                 spinStarted = true;
                 PlayAnimation("FullBody, Override", "hammer_spin_m");
             }
 
             loopSoundTimer += Time.fixedDeltaTime;
-            if (loopSoundTimer >= 0.75f)
+            if (loopSoundTimer >= PatrickAssets.HammerLoopLength)
             {
                 loopSoundTimer = 0f;
                 loopSoundId = Util.PlaySound("Play_Patrick_HammerSpin", gameObject);
@@ -90,15 +90,15 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
                 return;
             }
 
-            PatrickThrowReticle.Show(base.characterBody, victim, Mathf.Lerp(30f, 70f, charge));
+            PatrickThrowReticle.Show(base.characterBody, victim, Mathf.Lerp(PatrickStaticValues.hammerMinDistance, PatrickStaticValues.hammerMaxDistance, charge));
 
             bool releasedEarly = !base.IsKeyDownAuthority();
-            bool pastMinimum = base.fixedAge >= 0.4f + 0.3f;
-            bool expired = base.fixedAge >= 0.4f + maxCharge + 1f;
+            bool pastMinimum = base.fixedAge >= PatrickStaticValues.hammerStartDuration + PatrickStaticValues.hammerMinChargeTime;
+            bool expired = base.fixedAge >= PatrickStaticValues.hammerStartDuration + maxCharge + 1f;
             if ((releasedEarly && pastMinimum) || expired)
             {
                 float releaseCharge = charge;
-                float releaseRange = Mathf.Lerp(30f, 70f, releaseCharge);
+                float releaseRange = Mathf.Lerp(PatrickStaticValues.hammerMinDistance, PatrickStaticValues.hammerMaxDistance, releaseCharge);
                 Vector3 targetPoint = PatrickSkillHelpers.FindThrowTargetPoint(base.characterBody, base.GetAimRay(), releaseRange, victim, out GameObject targetObject);
                 outer.SetNextState(new HammerThrowRelease
                 {
@@ -157,7 +157,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
         {
             base.OnEnter();
             PatrickCollisionToggle.Acquire(characterMotor);
-            duration = 0.6f / attackSpeedStat;
+            duration = PatrickStaticValues.hammerReleaseDuration / attackSpeedStat;
             base.StartAimMode(duration + 0.5f);
             PlayAnimation("FullBody, Override", "hammer_throw_m", "Hammer.playbackRate", duration);
 
@@ -171,7 +171,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
         {
             base.FixedUpdate();
 
-            if (!hasThrown && base.fixedAge >= duration * 0.3f)
+            if (!hasThrown && base.fixedAge >= duration * PatrickStaticValues.hammerReleaseFraction)
             {
                 hasThrown = true;
                 Throw();
@@ -188,9 +188,9 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
             Util.PlaySound("Play_Patrick_HammerRelease", gameObject);
             PatrickSkillHelpers.HideHeldFruit(base.characterBody);
 
-            float releaseRange = Mathf.Lerp(30f, 70f, charge);
-            float blastRadius = Mathf.Lerp(2f, 8f, charge);
-            float damage = Mathf.Lerp(3f, PatrickConfig.hammerDamage.Value, charge);
+            float releaseRange = Mathf.Lerp(PatrickStaticValues.hammerMinDistance, PatrickStaticValues.hammerMaxDistance, charge);
+            float blastRadius = Mathf.Lerp(PatrickStaticValues.hammerMinBlastRadius, PatrickStaticValues.hammerMaxBlastRadius, charge);
+            float damage = Mathf.Lerp(PatrickStaticValues.hammerMinDamageCoefficient, PatrickConfig.hammerDamage.Value, charge);
 
             if (victim)
             {
@@ -207,9 +207,9 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
                             releaseRange *= PatrickConfig.eliteThrowDistance.Value;
                         }
 
-                        float height = Mathf.Max(6f, releaseRange * 0.2f);
-                        Vector3 velocity = PatrickSkillHelpers.ComputeInterceptArc(start, end, endTarget, height, 100f);
-                        controller.Throw(velocity, 100f, damage, blastRadius, base.RollCrit(), endTarget);
+                        float height = Mathf.Max(PatrickStaticValues.throwHeight, releaseRange * 0.2f);
+                        Vector3 velocity = PatrickSkillHelpers.ComputeInterceptArc(start, end, endTarget, height, PatrickStaticValues.throwGravity);
+                        controller.Throw(velocity, PatrickStaticValues.throwGravity, damage, blastRadius, base.RollCrit(), endTarget);
                     }
                 }
             }

@@ -15,7 +15,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
         {
             base.OnEnter();
 
-            duration = 0.75f / attackSpeedStat;
+            duration = PatrickStaticValues.pickupBaseDuration / attackSpeedStat;
             base.StartAimMode(duration + 0.5f);
             PlayAnimation("FullBody, Override", "carrypickup", "Throw.playbackRate", duration);
             Util.PlaySound("Play_Patrick_Lift", gameObject);
@@ -30,7 +30,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
                 return;
             }
 
-            if (!attempted && base.fixedAge >= duration * 0.05f)
+            if (!attempted && base.fixedAge >= duration * PatrickStaticValues.grabWindowStart)
             {
                 CharacterBody target = PatrickSkillHelpers.FindGrabTarget(base.characterBody, base.GetAimRay().direction);
                 if (target)
@@ -44,14 +44,14 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
                     return;
                 }
 
-                if (base.fixedAge >= duration * 0.5f)
+                if (base.fixedAge >= duration * PatrickStaticValues.grabWindowEnd)
                 {
                     attempted = true;
                     failed = true;
                 }
             }
 
-            if (failed && base.fixedAge >= duration * 0.5f)
+            if (failed && base.fixedAge >= duration * PatrickStaticValues.grabWindowEnd)
             {
                 outer.SetNextState(new CarryTarget
                 {

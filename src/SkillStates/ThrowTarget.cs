@@ -25,14 +25,14 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
 
             Components.PatrickCollisionToggle.Acquire(base.characterMotor);
 
-            duration = 0.75f / base.attackSpeedStat;
+            duration = PatrickStaticValues.throwBaseDuration / base.attackSpeedStat;
             base.StartAimMode(duration + 0.5f, false);
 
             PlayAnimation("FullBody, Override", "carrythrow", "Throw.playbackRate", duration, 0f);
 
             if (base.isAuthority && targetPoint == Vector3.zero)
             {
-                targetPoint = Components.PatrickSkillHelpers.FindThrowTargetPoint(base.characterBody, base.GetAimRay(), 20f, victim, out targetObject);
+                targetPoint = Components.PatrickSkillHelpers.FindThrowTargetPoint(base.characterBody, base.GetAimRay(), PatrickStaticValues.throwDistance, victim, out targetObject);
             }
         }
 
@@ -40,7 +40,7 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
         {
             base.FixedUpdate();
 
-            if (!hasReleased && (base.fixedAge >= duration * 0.35f))
+            if (!hasReleased && (base.fixedAge >= duration * PatrickStaticValues.throwReleaseFraction))
             {
                 hasReleased = true;
                 Release();
@@ -74,9 +74,9 @@ namespace PatrickMod.Survivors.Patrick.SkillStates
                         Vector3 launchPoint = victim.transform.position;
                         Vector3 aimPoint = targetPoint;
                         GameObject aimObject = targetObject;
-                        Components.PatrickSkillHelpers.ClampEliteThrow(base.characterBody, victim, 20f, ref aimPoint, ref aimObject);
-                        Vector3 velocity = Components.PatrickSkillHelpers.ComputeInterceptArc(launchPoint, aimPoint, aimObject, 6f, 100f);
-                        grabController.Throw(velocity, 100f, PatrickConfig.throwDamage.Value, 5f, base.RollCrit(), aimObject);
+                        Components.PatrickSkillHelpers.ClampEliteThrow(base.characterBody, victim, PatrickStaticValues.throwDistance, ref aimPoint, ref aimObject);
+                        Vector3 velocity = Components.PatrickSkillHelpers.ComputeInterceptArc(launchPoint, aimPoint, aimObject, PatrickStaticValues.throwHeight, PatrickStaticValues.throwGravity);
+                        grabController.Throw(velocity, PatrickStaticValues.throwGravity, PatrickConfig.throwDamage.Value, PatrickStaticValues.throwBlastRadius, base.RollCrit(), aimObject);
                     }
                 }
             }
