@@ -5,7 +5,7 @@ namespace PatrickMod.Survivors.Patrick
     /// </summary>
     public static class PatrickStaticValues
     {
-        // world / body — proportional 5ft height floats where possible, Doom size floats where not
+        // world / body
         public const float worldScale = 2f;
         public const float maxHealth = 160f;
         public const float healthRegen = 2.5f;            // small floating slums regen
@@ -30,7 +30,7 @@ namespace PatrickMod.Survivors.Patrick
         public const float reflectDamageMultiplier = 1f;  // reflected = max(original, owner damage) * this
         public const float reflectSpeedMultiplier = 1.25f; // 25% faster on reflect
 
-        // utility: hold overhead (X) — boosted move speed, drop any time, absorb damage for charges
+        // secondary: pick up and carry overhead
         public const float carryMinDist = 1.35f;
         public const float carryMaxDist = 3.8f;
         public const float carryMaxAngle = 45f;
@@ -39,7 +39,7 @@ namespace PatrickMod.Survivors.Patrick
         public const float pickupBaseDuration = 0.75f;
         public const float pickupGrabFraction = 0.2f;     // victim grabs at 20% of the pickup time
 
-        // proximity grab — Zipline Core stealth with facing math (Patrick's own angle)
+        // proximity grab: reach, facing angle, height window and timing
         public const float grabReach = 5.5f;              // close — his arms are short
         public const float grabAngle = 60f;
         public const float grabMinHeight = -2.5f;
@@ -47,7 +47,7 @@ namespace PatrickMod.Survivors.Patrick
         public const float grabWindowStart = 0.05f;
         public const float grabWindowEnd = 0.5f;
 
-        // throw harder cannon — elites are capped at 35% distance
+        // throw and carry — elites are capped at 35% distance
         public const float eliteThrowDistanceMultiplier = 0.35f;
         public const float hammerHoldOutward = 1.2f;      // fist clearance past head+body contact on the behemoth
         public const float hammerFruitHoldRadius = 0.65f; // hammer sphere the caster underfist clears
@@ -55,7 +55,7 @@ namespace PatrickMod.Survivors.Patrick
         public const float carryMinDuration = 0.25f;
         public const float carryMoveSpeedMultiplier = 0.75f; // slower than walking, far faster than an uncarry
 
-        // utility: drop / throw harder (effectively infinite charges)
+        // secondary: throw, arc and lock-on homing
         public const float throwBaseDuration = 0.75f;
         public const float throwReleaseFraction = 0.35f;
         public const float throwGravity = 100f;          // ProjectileArc “steel pachinko” feel
@@ -73,16 +73,16 @@ namespace PatrickMod.Survivors.Patrick
         public const float throwHomingMinSpeed = 15f;    // steering speed floor once the arc has bled speed
         public const float throwDamageCoefficient = 5f;
         public const float throwBlastRadius = 5f;        // ~ground radius on impact
-        public const float throwFlightMaxTime = 3f;      // safety cap on doom cannon shots
+        public const float throwFlightMaxTime = 3f;      // a thrown enemy that hits nothing explodes by then
         public const float thrownStunDuration = 1f;      // Bad Time, PATRICK!!
 
-        // Doom Fruit: the poison-resistant living grenade Patrick cannons and pitches
+        // fruit: the projectile thrown when no enemy is in reach
         public const float fruitDamageCoefficient = 4f;  // burst damage on detonation (poison stacks ride along)
         public const float fruitBlastRadius = 4f;
-        public const float fruitLifetime = 15f;          // wanders and arms itself 15s after launch
+        public const float fruitLifetime = 15f;          // a fruit that hits nothing is removed 15s after launch
         public const float pickUpThrowCooldown = 4f;       // quick pitch cooldown (absorbed hits still refund charges)
 
-        // utility: charged up slap (hold X) — 1.5s charge, tackle and ground shockwave
+        // secondary (Macho): Hammer Throw — charge, spin and hurl
         public const float hammerMaxChargeTime = 1.5f;
         public const float hammerMinChargeTime = 0.3f;     // shorter taps make no shockwave
         public const float hammerStartDuration = 0.4f;
@@ -96,7 +96,7 @@ namespace PatrickMod.Survivors.Patrick
         public const float hammerMinDamageCoefficient = 3f;
         public const float hammerCooldown = 8f;
 
-        // utility: cartwheel (hold SPRINT, Moonwalk style) — sprint keeps the momentum
+        // utility: cartwheel (hold) — sprint keeps the momentum
         public const float cartwheelSpeedMultiplier = 1.5f;
         public const float cartwheelMaxDuration = 3f;
         public const float cartwheelMinDuration = 0.3f;    // anim handoff floor on sprint release
@@ -114,7 +114,7 @@ namespace PatrickMod.Survivors.Patrick
         public const float cartwheelCooldown = 6f;
         public const float machoCartwheelCooldown = 8f;
 
-        // special: flopper flap (airborne X) — fly in the air, slam down in a shockwave
+        // special: belly flop — hop, fall, slam down in a shockwave
         public const float flopHopVelocity = 18f;          // first flap: modest hop off the ground
         public const float flopStartDuration = 0.3f;
         public const float flopFallSpeed = 48f;           // straight down — no sideways drag
@@ -131,7 +131,7 @@ namespace PatrickMod.Survivors.Patrick
         public const float flopStunDuration = 2f;
         public const float flopCooldown = 8f;
 
-        // special: hoppin' headbutt (airborne C) — arcs toward the target, crashes their skull in
+        // special (Macho): headbutt flop — dive face-first, shockwave knockback
         public const float headbuttContactDamageCoefficient = 9f; // direct hit on the crashed enemy
         public const float headbuttRingStartRadius = 1.5f;
         public const float headbuttRingEndRadius = 6f;
